@@ -1,0 +1,7 @@
+namespace RacingLeagueTools.WEB.Shared.Requests
+{
+    public class CloudChangePasswordFileRequest : CloudRequest
+    {
+        public string DatabaseFilePassword { get; set; }
+    }
+}

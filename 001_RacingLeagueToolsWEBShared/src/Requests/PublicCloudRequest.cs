@@ -1,0 +1,7 @@
+namespace RacingLeagueTools.WEB.Shared.Requests
+{
+    public class PublicCloudRequest : CloudRequest
+    {
+        public int PublicAccessCategores { get; set; }
+    }
+}

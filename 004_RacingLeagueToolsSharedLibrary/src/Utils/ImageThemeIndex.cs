@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace RacingLeagueTools.SharedLibrary.Utils
+{
+    internal class ImageThemeIndex
+    {
+        private readonly string _directoryFullPath;
+        private readonly string[] _layoutDirectories;
+        private Dictionary<string, string> SharedIndex { get; set; } = new();
+        private Dictionary<string, Dictionary<string, string>> LayoutsIndex { get; set; } = new();
+
+        public ImageThemeIndex(string directoryFullPath, string[] layoutDirectories)
+        {
+            _directoryFullPath = directoryFullPath;
+            _layoutDirectories = layoutDirectories;
+        }
+        public void UpdateIndex()
+        {
+            // Shared images live under "images". Each layout's own images live under
+            // "layouts/<layout>/images".
+            SharedIndex = UpdateImageDirectory(Path.Combine(_directoryFullPath, "images"));
+
+            LayoutsIndex.Clear();
+            foreach (var layoutDirectory in _layoutDirectories)
+            {
+                var index = UpdateImageDirectory(Path.Combine(_directoryFullPath, "layouts", layoutDirectory, "images"));
+                // Keys are lower-cased to match the lower-cased lookup in GetAssetFullPath.
+                LayoutsIndex[layoutDirectory.ToLower()] = index;
+            }
+        }
+
+        public string GetAssetFullPath(string assetName, string layoutDirectory)
+        {
+            // Возможно в будущем индексирование будет не только за расширением. Но пока поддерживаем только картинки.
+            assetName = Path.GetFileNameWithoutExtension(assetName).ToLower();
+
+            // Lookup uses the file name only and ignores case, so "Car.PNG" asks for key "car". A
+            // layout image beats a shared one. A null layoutDirectory makes TryGetValue throw
+            // ArgumentNullException.
+            if (LayoutsIndex.TryGetValue(layoutDirectory?.ToLower(), out var index))
+            {
+                if (index.TryGetValue(assetName, out var path))
+                {
+                    return path;
+                }
+            }
+
+            if (SharedIndex.TryGetValue(assetName, out var returnPath))
+                return returnPath;
+
+            return null;
+
+        }
+
+        private Dictionary<string, string> UpdateImageDirectory(string imageDirectoryFullPath)
+        {
+            Dictionary<string, string> index = new();
+
+            // Detect all images in directory
+            if (!Directory.Exists(imageDirectoryFullPath))
+                return index;
+
+            // All subfolders are scanned. The extension match is case-sensitive, so ".PNG" or
+            // ".JPG" files are not indexed.
+            var filePathes = Directory.EnumerateFiles(imageDirectoryFullPath, "*.*", SearchOption.AllDirectories)
+                .Where(s => s.EndsWith(".png") || s.EndsWith(".jpg") || s.EndsWith(".jpeg"));
+
+            foreach (var fileFilePath in filePathes)
+            {
+                string name = Path.GetFileNameWithoutExtension(fileFilePath).ToLower();
+                // When the same name occurs in several subfolders or with several extensions, the
+                // last file enumerated wins. The stored path is lower-cased too.
+                index[name] = fileFilePath.ToLower();
+            }
+
+            return index;
+        }
+    }
+}
