@@ -2,7 +2,7 @@ using System.Numerics;
 using RacingLeagueTools.DAL.Entities;
 using RacingLeagueTools.DAL.Entities.Base;
 using RacingLeagueTools.Renderer.Helpers;
-using RacingLeagueTools.SharedLibrary.ObjectManager;
+using static RacingLeagueTools.SharedLibrary.ObjectManager;
 using SixLabors.Fonts;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Drawing.Processing;

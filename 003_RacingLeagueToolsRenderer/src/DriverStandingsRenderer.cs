@@ -1,6 +1,6 @@
 using RacingLeagueTools.Renderer.Helpers;
 using RacingLeagueTools.Renderer.Models.Data;
-using RacingLeagueTools.SharedLibrary.ObjectManager;
+using static RacingLeagueTools.SharedLibrary.ObjectManager;
 using Path = System.IO.Path;
 using System.Collections.Generic;
 using SixLabors.ImageSharp;
@@ -34,7 +34,7 @@ namespace RacingLeagueTools.Renderer
 			}
 		}
 
-		protected override IList<(ImageElement columnElement, IList<Image> lines, IList<TextElement> columnHeaders, int maxColumnWidth)> GetColumns( DriverStandingsData data )
+		protected override IList<(ImageElement lineElement, IList<Image> lines, IList<TextElement> columnHeaders, int width)> GetColumns( DriverStandingsData data )
 		{
 			var resultingColumns = base.GetColumns( data );
 
@@ -88,7 +88,7 @@ namespace RacingLeagueTools.Renderer
 					driverLine = driverLine.ColorizeImage( ImageElements["driverLineColorizeOutOf10"].Color, 100, false );
 
 				//colorize if reserve
-				if ( data.IsSelectReserve && driver.Role == DAL.Entities.Base.DriverRole.Reserve )
+				if ( data.IsSelectReserve && driver.Role == DriverRole.Reserve )
 					driverLine = driverLine.ColorizeImage( ImageElements["driverLineColorizeReserve"].Color, 100, false );
 
 				// Each value is drawn on a copy of the shared element so the template position is

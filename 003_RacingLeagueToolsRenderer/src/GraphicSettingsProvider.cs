@@ -10,7 +10,7 @@ using SixLabors.ImageSharp;
 using RacingLeagueTools.Renderer.Helpers;
 using RacingLeagueTools.Renderer.Models.Data;
 using RacingLeagueTools.SharedLibrary.Interfaces;
-using RacingLeagueTools.SharedLibrary.ObjectManager;
+using static RacingLeagueTools.SharedLibrary.ObjectManager;
 using RacingLeagueTools.SharedLibrary.Models;
 using Fonts = SixLabors.Fonts;
 

@@ -1,7 +1,7 @@
 using RacingLeagueTools.Renderer.Helpers;
 using RacingLeagueTools.Renderer.Models;
 using RacingLeagueTools.Renderer.Models.Data;
-using RacingLeagueTools.SharedLibrary.ObjectManager;
+using static RacingLeagueTools.SharedLibrary.ObjectManager;
 using SixLabors.Fonts;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Drawing.Processing;
@@ -77,7 +77,7 @@ namespace RacingLeagueTools.Renderer
 				if ( driverBelow != null )
 				{
 					// A gap before the first reserve takes priority over a team-change gap.
-					if ( driver.Role != DAL.Entities.Base.DriverRole.Reserve && driverBelow.Role == DAL.Entities.Base.DriverRole.Reserve )
+					if ( driver.Role != DriverRole.Reserve && driverBelow.Role == DriverRole.Reserve )
 						lineSpaceBottom = GlobalSettings[ "spacesBetweenReserves" ];
 					else if ( !string.Equals( driver.Team, driverBelow.Team ) )
 						lineSpaceBottom = GlobalSettings[ "spacesBetweenTeams" ];
@@ -92,7 +92,7 @@ namespace RacingLeagueTools.Renderer
 			posY -= GlobalSettings[ "spacesBetweenLines" ];
 		}
 
-		protected override ( ImageElement columnMain, IList<Image> lines, IList<TextElement> columnHeaders, int maxColumnWidth ) GetDriverLines( LineupData data )
+		protected override ( ImageElement lineElement, IList<Image> lines, IList<TextElement> columnHeaders, int width ) GetDriverLines( LineupData data )
 		{
 			var resultingLines = new List<Image>();
 			var resultingColumnHeaders = new List<TextElement>();
@@ -151,13 +151,13 @@ namespace RacingLeagueTools.Renderer
 				var driverLine = background.CloneImage();
 
 				//colorize by role
-				if ( driver.Role == DAL.Entities.Base.DriverRole.Reserve )
+				if ( driver.Role == DriverRole.Reserve )
 					driverLine = driverLine.ColorizeImage( ImageElements["driverLineColorizeReserve"].Color, 100, false );
 				else
 					driverLine = driverLine.ColorizeImage( driver.TeamColor.GetColor(), GlobalSettings["lineBgColorizeIntensity"], false );
 				
 				//add team colour line
-				if ( !driver.TeamColor.GetColor().IsDefault() && !( driver.Role == DAL.Entities.Base.DriverRole.Reserve ) )
+				if ( !driver.TeamColor.GetColor().IsDefault() && !( driver.Role == DriverRole.Reserve ) )
 				{
 					// The stripe's bottom edge is teamLabelWidth plus teamLabelHeight, not the
 					// label's Y plus its height.
@@ -171,7 +171,7 @@ namespace RacingLeagueTools.Renderer
 				}
 
 				//add reserve team
-				if ( driver.Role == DAL.Entities.Base.DriverRole.Reserve )
+				if ( driver.Role == DriverRole.Reserve )
 					driver.Team = "reserve";
 
 				//get needed teamText

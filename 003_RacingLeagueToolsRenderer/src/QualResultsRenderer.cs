@@ -1,7 +1,7 @@
 using RacingLeagueTools.DAL.Entities.Base;
 using RacingLeagueTools.Renderer.Helpers;
 using RacingLeagueTools.Renderer.Models.Data;
-using RacingLeagueTools.SharedLibrary.ObjectManager;
+using static RacingLeagueTools.SharedLibrary.ObjectManager;
 using SixLabors.ImageSharp;
 using System;
 using System.Collections.Generic;
@@ -35,7 +35,7 @@ namespace RacingLeagueTools.Renderer
 					);
 		}
 
-		protected override IList<( ImageElement columnElement, IList<Image> lines, IList<TextElement> columnHeaders, int maxColumnWidth )> GetColumns( QualResultsData data )
+		protected override IList<( ImageElement lineElement, IList<Image> lines, IList<TextElement> columnHeaders, int width )> GetColumns( QualResultsData data )
 		{
 			var resultingColumns = base.GetColumns( data );
 

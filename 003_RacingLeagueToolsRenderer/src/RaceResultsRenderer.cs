@@ -25,7 +25,7 @@ namespace RacingLeagueTools.Renderer {
 
         #region Data lines
 
-        protected override IList<(ImageElement Separator, IList<Image> Lines, IList<TextElement> Headers, int ColumnWidth)> GetColumns(
+        protected override IList<(ImageElement lineElement, IList<Image> lines, IList<TextElement> columnHeaders, int width)> GetColumns(
             RaceResultsData data) 
         {
             // Optional columns are appended after the base columns and in this order, so the

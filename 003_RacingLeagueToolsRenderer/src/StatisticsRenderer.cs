@@ -44,8 +44,8 @@ namespace RacingLeagueTools.Renderer {
                     data.Drivers.ToList<IDriverDataValues>(), data.ColumnsData);
         }
 
-        protected override IList<(ImageElement Separator, IList<Image> Lines, IList<TextElement> Headers, 
-            int ColumnWidth)> GetColumns(StatisticsData data) 
+        protected override IList<(ImageElement lineElement, IList<Image> lines, IList<TextElement> columnHeaders, 
+            int width)> GetColumns(StatisticsData data) 
         {
             var lines = base.GetColumns(data);
             // With no drivers only the base columns are returned and ColumnsData is not read.
@@ -58,7 +58,7 @@ namespace RacingLeagueTools.Renderer {
                 var column = data.ColumnsData[i];
                 // Stint columns are drawn by the stint renderer and do not become prevData, so the
                 // next data column is compared with the last non-stint column.
-                if (column.Type == DataValueType.Sessions_Stint)
+                if (column.Type == DataValueType.Stints)
                 {
                     lines.Add(GetStintsLines(column));
                     continue;

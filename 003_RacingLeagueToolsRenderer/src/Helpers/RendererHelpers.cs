@@ -1,7 +1,6 @@
 using System.Numerics;
 using System.Security.Cryptography;
 using RacingLeagueTools.DAL.Entities.Base;
-using RacingLeagueTools.DAL.Entities.MainDataCollections;
 using RacingLeagueTools.Renderer.Helpers;
 using SixLabors.Fonts;
 using SixLabors.ImageSharp;
@@ -24,7 +23,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 		/// <param name="txt"></param>
 		/// <param name="font"></param>
 		/// <returns></returns>
-		public static int GetTextWidth(string txt, Font font)
+		public static int GetTextWidth(this string txt, Font font)
 		{
 			if (string.IsNullOrEmpty(txt))
 				return 0;
@@ -61,7 +60,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 		/// </summary>
 		/// <param name="txtLElement">Элемент строки текста</param>
 		/// <returns></returns>
-		public static int GetTextHeight(TextElement txtLElement, bool isConsiderTextOptions = false)
+		public static int GetTextHeight(this TextElement txtLElement, bool isConsiderTextOptions = false)
 		{
 			// Only the text options copied below affect this measurement; others on the element
 			// are ignored.
@@ -92,7 +91,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 		/// <param name="imgSource">Изначальное изображения для трансформации</param>
 		/// <param name="newWidth">Новая ширина</param>
 		/// <returns>Трансформированное изображение</returns>
-		public static Image TransformImageByWidth(Image imgSource, int newWidth)
+		public static Image TransformImageByWidth(this Image imgSource, int newWidth)
 		{
 			// Получим части изображения
 			var imgLeft = imgSource.Clone(x => x.Crop(new Rectangle(0, 0, newWidth / 2, imgSource.Height)));
@@ -119,7 +118,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 		/// <param name="imgSource">Изначальное изображения для трансформации</param>
 		/// <param name="color">Цвет окрашивания</param>
 		/// <returns>Трансформированное изображение</returns>
-		public static Image ColorizeImage(Image imgSource, Color color, int blendPercentage = 100, bool isClone = false)
+		public static Image ColorizeImage(this Image imgSource, Color color, int blendPercentage = 100, bool isClone = false)
 		{
 			if (isClone)
 			{
@@ -189,7 +188,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 		public static TextElement ColorizeTextRating(TextElement txtSource, DataValue dataValue)
 		{
 			// если это не оценка- пропускаем
-			if (dataValue.LogicalType != DataValueType.Rated)
+			if (dataValue.LogicalType != DataValueType.Rating)
 				return txtSource;
 
 			// если был задан градиент, то используем его, а не эту логику

@@ -1,4 +1,4 @@
-using ObjectManager = RacingLeagueTools.SharedLibrary.Managers.ManagersCollection.ObjectManager;
+using ObjectManager = RacingLeagueTools.SharedLibrary.ObjectManager;
 using Serilog;
 using RacingLeagueTools.SharedLibrary.Interfaces;
 using RacingLeagueTools.SharedLibrary.Models;

@@ -1,9 +1,6 @@
-using RacingLeagueTools.SharedLibrary.ImageGeneration.Settings;
-using RacingLeagueTools.SharedLibrary.ImageGeneration.Settings.Blocks;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using RacingLeagueTools.SharedLibrary.ImageGeneration;
 
 namespace RacingLeagueTools.SharedLibrary.Utils
 {

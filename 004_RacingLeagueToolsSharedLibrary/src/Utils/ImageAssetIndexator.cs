@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using RacingLeagueTools.SharedLibrary.ImageGeneration;
 using RacingLeagueTools.SharedLibrary.Models;
 
 namespace RacingLeagueTools.SharedLibrary.Utils;

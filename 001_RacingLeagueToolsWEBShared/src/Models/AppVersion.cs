@@ -1,0 +1,6 @@
+namespace RacingLeagueTools.WEB.Shared.Models
+{
+    public class AppVersion
+    {
+    }
+}

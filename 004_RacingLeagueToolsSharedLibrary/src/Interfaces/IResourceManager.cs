@@ -1,0 +1,5 @@
+namespace RacingLeagueTools.Interfaces;
+
+public interface IResourceManager
+{
+}

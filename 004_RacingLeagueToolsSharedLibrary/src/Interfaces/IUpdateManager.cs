@@ -1,0 +1,5 @@
+namespace RacingLeagueTools.SharedLibrary.Interfaces;
+
+public interface IUpdateManager
+{
+}

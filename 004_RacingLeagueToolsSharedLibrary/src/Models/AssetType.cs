@@ -1,0 +1,7 @@
+namespace RacingLeagueTools.SharedLibrary.Models;
+
+public enum AssetType
+{
+    Image,
+    Font
+}

@@ -1,0 +1,9 @@
+namespace RacingLeagueTools.SharedLibrary.Models;
+
+public enum CreatingModOptions
+{
+    NoStructure,
+    DirectoriesStructure,
+    AssetsFileStructure,
+    AllFilesStructure
+}

@@ -1,0 +1,6 @@
+namespace RacingLeagueTools.SharedLibrary.Models;
+
+public enum ThemeStyle
+{
+    Dark
+}

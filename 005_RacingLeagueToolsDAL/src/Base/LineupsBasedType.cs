@@ -1,0 +1,8 @@
+namespace RacingLeagueTools.DAL.Entities.Base
+{
+    public enum LineupsBasedType
+    {
+        Team,
+        Driver
+    }
+}

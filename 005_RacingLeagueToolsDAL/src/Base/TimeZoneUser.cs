@@ -1,0 +1,9 @@
+namespace RacingLeagueTools.DAL.Entities.Base
+{
+    public enum TimeZoneUser
+    {
+        Gmt,
+        Local,
+        Cet
+    }
+}

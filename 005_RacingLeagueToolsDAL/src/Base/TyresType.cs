@@ -1,0 +1,11 @@
+namespace RacingLeagueTools.DAL.Entities.Base
+{
+    public enum TyresType
+    {
+        Soft,
+        Medium,
+        Hard,
+        Inter,
+        Wet
+    }
+}
