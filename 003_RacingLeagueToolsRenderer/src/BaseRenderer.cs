@@ -1040,9 +1040,8 @@ abstract class BaseRenderer<TData> where TData : Data
     {
         if (string.IsNullOrEmpty(nameIcon))
             return null;
-        // The icon path is relative and uses a backslash separator, so it depends on the working
-        // directory.
-        var pathIcon = Path.Combine("images\\badges", nameIcon + ".png");
+        // The icon path is relative, so it depends on the working directory.
+        var pathIcon = Path.Combine("images/badges", nameIcon + ".png");
         if (!File.Exists(pathIcon))
             return null;
         return TryImageLoad(pathIcon);

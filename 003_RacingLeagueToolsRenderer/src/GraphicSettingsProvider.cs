@@ -167,10 +167,8 @@ namespace RacingLeagueTools.Renderer
             if (mod.IsNewRenderer)
                 return;
 
-            // The trailing backslash makes the path Windows-specific. Path.Combine keeps it as
-            // part of the folder name.
-            var settingsDir = Path.Combine(mod.Directory, "render_graphic_settings\\");
-            var templateDir = Path.Combine(settingsDir, $"templates\\");
+            var settingsDir = Path.Combine(mod.Directory, "render_graphic_settings/");
+            var templateDir = Path.Combine(settingsDir, $"templates/");
 
             // If the template folder can't be created, the whole export is silently skipped.
             if (!Directory.Exists(templateDir))

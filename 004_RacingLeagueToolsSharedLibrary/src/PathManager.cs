@@ -61,34 +61,34 @@ public class PathManager : IPathManager
   public string AppConfigFile => "app_config.json";
   public string CloudServerInfoFile => "cloud_server.json";
   public string LeagueUserSettingsFile => "leagues_settings.json";
-  public string DatabasesPath => _databasesPath ?? Path.Combine(UserDirectory, "databases\\");
-  public string BackupsPath => _backupsPath ?? Path.Combine(UserDirectory, "backups\\");
-  public string UpdatePath => _updatePath ?? Path.Combine(AppDirectory, "update\\");
-  public string TempPath => _tempPath ?? Path.Combine(UserDirectory, "temp\\");
+  public string DatabasesPath => _databasesPath ?? Path.Combine(UserDirectory, "databases/");
+  public string BackupsPath => _backupsPath ?? Path.Combine(UserDirectory, "backups/");
+  public string UpdatePath => _updatePath ?? Path.Combine(AppDirectory, "update/");
+  public string TempPath => _tempPath ?? Path.Combine(UserDirectory, "temp/");
   /// <summary>
   /// Relative paths such as this one resolve against the process working directory, not
   /// AppDirectory.
   /// </summary>
-  public string LogsPath => _logsPath ?? "logs\\";
+  public string LogsPath => _logsPath ?? "logs/";
   public string LogErrorFilePath => Path.Combine(LogsPath, "errors.log");
-  public string UdpDumpPath => _udpDumpsPath ?? Path.Combine(UserDirectory, "udp_dump\\");
-  public string StartupDataPath => _startupDataPath ?? "startup_data\\";
-  public string StartupDataUserPath => _startupDataUserPath ?? Path.Combine(UserDirectory, "startup_data\\");
-  public string ThemesPath => _themesPath ?? "themes\\";
-  public string ModsPath => _modsPath ?? Path.Combine(UserDirectory, "mods\\");  
-  public string LeaguesPromoLogoPath => _leaguesPromoLogoPath ?? Path.Combine(AppDirectory, "images\\app\\leagues_promo\\");
+  public string UdpDumpPath => _udpDumpsPath ?? Path.Combine(UserDirectory, "udp_dump/");
+  public string StartupDataPath => _startupDataPath ?? "startup_data/";
+  public string StartupDataUserPath => _startupDataUserPath ?? Path.Combine(UserDirectory, "startup_data/");
+  public string ThemesPath => _themesPath ?? "themes/";
+  public string ModsPath => _modsPath ?? Path.Combine(UserDirectory, "mods/");  
+  public string LeaguesPromoLogoPath => _leaguesPromoLogoPath ?? Path.Combine(AppDirectory, "images/app/leagues_promo/");
   /// <summary>
   /// Null both when no render mod is active and when the active one is the default theme, so the
   /// default theme counts as "no mod".
   /// </summary>
   public string ActiveModPath => ObjectManager.ModManager.ActiveRenderMod == null ? null : ObjectManager.ModManager.ActiveRenderMod.IsDefaultTheme ? null : ObjectManager.ModManager.ActiveRenderMod.Directory;
 
-  public string DriverBadgesPath => _driverBadgesPath ?? "images\\driver_badges\\";
+  public string DriverBadgesPath => _driverBadgesPath ?? "images/driver_badges/";
   /// <summary>
   /// Null for the default theme; otherwise the folder is inside the current mod's directory.
   /// </summary>
-  public string RenderGraphicSettingsPath => ObjectManager.ModManager.CurrentMod.IsDefaultTheme ? null : Path.Combine(ObjectManager.ModManager.CurrentMod.Directory, "render_graphic_settings\\");
-  public string DriverBadgesUserPath => _driverBadgesUserPath ?? Path.Combine(UserDirectory, "images\\driver_badges\\");
+  public string RenderGraphicSettingsPath => ObjectManager.ModManager.CurrentMod.IsDefaultTheme ? null : Path.Combine(ObjectManager.ModManager.CurrentMod.Directory, "render_graphic_settings/");
+  public string DriverBadgesUserPath => _driverBadgesUserPath ?? Path.Combine(UserDirectory, "images/driver_badges/");
   public string RendererRootPath => _rendererRootPath ?? Path.Combine(AppDirectory, "theme_default");
   public bool IsModUsed => ActiveModPath != null;
 
@@ -275,31 +275,31 @@ public class PathManager : IPathManager
     switch (type)
     {
       case "flag":
-        return "images\\flags";
+        return "images/flags";
       case "logo":
-        return "images\\logos";
+        return "images/logos";
       case "driver_badge":
-        return "images\\driver_badges";
+        return "images/driver_badges";
       case "race_results":
-        return "assets\\race_results";
+        return "assets/race_results";
       case "driver_avatar":
-        return Path.Combine(UserDirectory, "images\\driver_avatars\\");
+        return Path.Combine(UserDirectory, "images/driver_avatars/");
       case "assets_common":
-        return "assets\\common";
+        return "assets/common";
       case "tyres":
-        return "assets\\common\\tyres";
+        return "assets/common/tyres";
       case "fonts":
         return "fonts";
       case "weather":
-        return "assets\\common\\weather";
+        return "assets/common/weather";
       case "lineups":
-        return "assets\\lineups";
+        return "assets/lineups";
       case "standings":
-        return "assets\\standings";
+        return "assets/standings";
       case "standings_teams":
-        return "assets\\standings_teams";
+        return "assets/standings_teams";
       case "statistics":
-        return "assets\\statistics";
+        return "assets/statistics";
     }
     // Unknown types throw, which also ends GetPath and GetRequiredPath with an exception.
     throw new ArgumentException();
@@ -314,10 +314,10 @@ public class PathManager : IPathManager
     switch (userDirectorySource)
     {
       case UserDirectorySource.AppDirectory:
-        result = "user\\";
+        result = "user/";
         break;
       case UserDirectorySource.WindowsDocuments:
-        result = Path.Combine(DocumentsDirectory, "RacingLeagueTools\\");
+        result = Path.Combine(DocumentsDirectory, "RacingLeagueTools/");
         break;
     }
 

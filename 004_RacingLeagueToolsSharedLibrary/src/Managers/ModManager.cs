@@ -246,8 +246,8 @@ internal class ModManager : IModManager
             SearchOption.AllDirectories);
 
         // Appending a separator makes GetDirectoryName return the source name itself, e.g.
-        // "fonts\" gives "fonts". The top folder is created even when it has no subfolders.
-        Directory.CreateDirectory(Path.Combine(destinationDirectory, Path.GetDirectoryName(sourceDirectory + '\\')));
+        // "fonts/" gives "fonts". The top folder is created even when it has no subfolders.
+        Directory.CreateDirectory(Path.Combine(destinationDirectory, Path.GetDirectoryName(sourceDirectory + '/')));
         foreach (var dir in dirs)
             Directory.CreateDirectory(Path.Combine(destinationDirectory,
                 Path.GetRelativePath(ObjectManager.PathManager.AppDirectory, dir)));
@@ -257,7 +257,7 @@ internal class ModManager : IModManager
         var dirs = Directory.GetDirectories(Path.Combine(ObjectManager.PathManager.RendererRootPath, sourceDirectory), "*",
             SearchOption.AllDirectories);
 
-        Directory.CreateDirectory(Path.Combine(destinationDirectory, Path.GetDirectoryName(sourceDirectory + '\\')));
+        Directory.CreateDirectory(Path.Combine(destinationDirectory, Path.GetDirectoryName(sourceDirectory + '/')));
         // With false, only the top folder is created and its subfolders are skipped.
         if (!isForceSubDirectories) return;
         foreach (var dir in dirs)
@@ -702,7 +702,7 @@ internal class ModManager : IModManager
             var desc = await JsonSerializer.DeserializeAsync<LayoutDescription>(descFile);
             // Appending a separator makes the last folder name come out, e.g. ".../layouts/race"
             // gives "race".
-            desc.DirectoryName = Path.GetFileName(Path.GetDirectoryName(l + "\\"));
+            desc.DirectoryName = Path.GetFileName(Path.GetDirectoryName(l + "/"));
             desc.DirectoryFullPath = l;
             layouts.Add(desc);
         }
