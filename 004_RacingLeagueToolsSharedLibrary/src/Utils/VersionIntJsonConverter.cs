@@ -20,15 +20,18 @@ public class VersionIntJsonConverter : JsonConverter<int>
 
         try
         {
-            // All digit groups are joined and the result is scaled by ten: "2" gives 20. When no
-            // digits are found or the number overflows, the catch falls back to 10.
+            // The first digit group is the whole part and the groups after it the fraction, and the
+            // result is scaled by ten: "1.5" gives 15, "2" gives 20. When no digits are found or
+            // the number overflows, the catch falls back to 10.
             var matches = Regex.Matches(stringVersion, @"\d+");
 
             StringBuilder sVersion = new();
 
-            foreach (Match match in matches)
+            for (var i = 0; i < matches.Count; i++)
             {
-                sVersion.Append(match.Value);
+                if (i == 1)
+                    sVersion.Append('.');
+                sVersion.Append(matches[i].Value);
             }
 
             var version = Convert.ToDouble(sVersion.ToString(), CultureInfo.InvariantCulture);
