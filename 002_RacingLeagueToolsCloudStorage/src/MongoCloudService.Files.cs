@@ -36,6 +36,7 @@ partial class MongoCloudService
 
         // A size of 0 makes GetFreshestMetadataAsync skip this copy.
         metadata.DatabaseFileSize = 0;
+        metadata.Id = existsMeta.Id;
         await metaColl.ReplaceOneAsync(m => m.Id ==  existsMeta.Id, metadata);
 
         return true;

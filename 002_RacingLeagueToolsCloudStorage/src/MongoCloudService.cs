@@ -182,8 +182,9 @@ public partial class MongoCloudService
             metadata.DatabaseFileId = newDbFileId;
         } 
         
-        // Matches on the stored document's Id, so the caller's metadata does not need its Id
-        // filled in.
+        // Matches on the stored document's Id and gives the metadata that Id, since MongoDB
+        // refuses a replacement that changes _id; the caller's metadata need not carry it.
+        metadata.Id = existsMeta.Id;
         await metaColl.ReplaceOneAsync(m => m.Id ==  existsMeta.Id, metadata);
         
         return metadata;
