@@ -2,9 +2,11 @@ using SixLabors.ImageSharp;
 using SixLabors.Fonts;
 using RacingLeagueTools.Renderer.Helpers;
 using SixLabors.ImageSharp.Drawing.Processing;
+using System.Text.Json.Serialization;
 
 namespace RacingLeagueTools.Renderer {
 	public class ImageElement : GraphicElement, IDisposable {
+		[JsonIgnore]
 		public Image Image { get; set; }
 		public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Left;
 		public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Top;

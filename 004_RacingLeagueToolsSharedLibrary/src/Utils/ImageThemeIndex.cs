@@ -72,8 +72,9 @@ namespace RacingLeagueTools.SharedLibrary.Utils
             {
                 string name = Path.GetFileNameWithoutExtension(fileFilePath).ToLower();
                 // When the same name occurs in several subfolders or with several extensions, the
-                // last file enumerated wins. The stored path is lower-cased too.
-                index[name] = fileFilePath.ToLower();
+                // last file enumerated wins. Only the key is lower-cased; the path is stored as
+                // found, so it exists on a case-sensitive file system.
+                index[name] = fileFilePath;
             }
 
             return index;
