@@ -28,8 +28,6 @@ internal sealed class ScramConversation(string user, string password)
         _nonce = fields["r"] + Convert.ToBase64String(RandomNumberGenerator.GetBytes(18));
         _salt = RandomNumberGenerator.GetBytes(16);
         _serverFirst = $"r={_nonce},s={Convert.ToBase64String(_salt)},i={Iterations}";
-        if (fields["n"] != user)
-            _salt = null;
         return Step(_serverFirst, false);
     }
 
@@ -44,12 +42,12 @@ internal sealed class ScramConversation(string user, string password)
         var fields = Fields(clientFinal);
         var authMessage = Encoding.UTF8.GetBytes($"{_clientFirstBare},{_serverFirst},{withoutProof}");
 
-        var saltedPassword = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), _salt ?? Array.Empty<byte>(), Iterations, HashAlgorithmName.SHA256, 32);
+        var saltedPassword = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), _salt, Iterations, HashAlgorithmName.SHA256, 32);
         var clientKey = HMACSHA256.HashData(saltedPassword, Encoding.UTF8.GetBytes("Client Key"));
         var clientSignature = HMACSHA256.HashData(SHA256.HashData(clientKey), authMessage);
         var proof = Convert.FromBase64String(fields["p"]);
         var expected = clientKey.Select((b, i) => (byte)(b ^ clientSignature[i])).ToArray();
-        if (_salt == null || fields["r"] != _nonce || !CryptographicOperations.FixedTimeEquals(proof, expected))
+        if (Fields(_clientFirstBare)["n"] != user || fields["r"] != _nonce || !CryptographicOperations.FixedTimeEquals(proof, expected))
             throw new CommandException(18, "AuthenticationFailed", "Authentication failed.");
 
         var serverKey = HMACSHA256.HashData(saltedPassword, Encoding.UTF8.GetBytes("Server Key"));

@@ -42,8 +42,9 @@ internal sealed class Store
 
     private BsonDocument Find(string ns, BsonDocument command)
     {
+        var filter = command.GetValue("filter", new BsonDocument()).AsBsonDocument;
         IEnumerable<BsonDocument> found = (Get(ns)?.Documents ?? new List<BsonDocument>())
-            .Where(d => Filter.Matches(d, command.GetValue("filter", new BsonDocument()).AsBsonDocument));
+            .Where(d => Filter.Matches(d, filter));
         if (command.GetValue("sort", null) is BsonDocument sort && sort.ElementCount > 0)
             found = found.OrderBy(d => d, Comparer<BsonDocument>.Create((x, y) => Filter.CompareBySort(x, y, sort)));
         found = found.Skip(command.GetValue("skip", 0).ToInt32());

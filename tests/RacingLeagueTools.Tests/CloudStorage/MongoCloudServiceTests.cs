@@ -76,7 +76,7 @@ public class MongoCloudServiceTests : IClassFixture<MongoServerFixture>
         Assert.Equal(before + 1, await StoredFilesCount());
         Assert.Equal("new", System.Text.Encoding.UTF8.GetString(((MemoryStream)await _service.DownloadDatabseAsync(Copy("db1"))).ToArray()));
 
-        var metadataOnly = await _service.UpdateDatabaseAsync(Copy("db1", m => m.LeagueName = "Renamed"));
+        await _service.UpdateDatabaseAsync(Copy("db1", m => m.LeagueName = "Renamed"));
         Assert.Equal("Renamed", (await _service.GetAllDatabasesAsync(_cloudId)).Single().LeagueName);
         await Assert.ThrowsAsync<InvalidOperationException>(() => _service.UpdateDatabaseAsync(Copy("missing")));
         await Assert.ThrowsAsync<FileNotFoundException>(() => _service.DownloadDatabseAsync(Copy("missing")));

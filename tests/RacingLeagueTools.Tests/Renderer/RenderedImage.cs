@@ -15,41 +15,50 @@ public sealed class RenderedImage
     private static readonly Rgba32 Separator = new(0x8a, 0x8f, 0x9a);
 
     public Image<Rgba32> Image { get; }
-    public IList<(int Top, int Bottom)> Rows { get; } = new List<(int, int)>();
+    public IList<(int Top, int Bottom)> Rows { get; }
     public IList<(int Left, int Right)> Columns { get; } = new List<(int, int)>();
 
-    private RenderedImage(Image<Rgba32> image, int rowsLeft)
+    /// <summary>
+    /// Where the rows are scanned: just inside their left edge, the host's left padding.
+    /// </summary>
+    private const int RowsLeft = 74;
+
+    private RenderedImage(Image<Rgba32> image)
     {
         Image = image;
         var y = 0;
         while (y < image.Height && !image[image.Width / 2, y].Equals(Separator)) y++;
         while (y < image.Height && image[image.Width / 2, y].Equals(Separator)) y++;
-        for (; y < image.Height; y++)
-        {
-            if (image[rowsLeft, y].Equals(Background)) continue;
-            var top = y;
-            while (y < image.Height && !image[rowsLeft, y].Equals(Background)) y++;
-            Rows.Add((top, y - 1));
-        }
+        Rows = Runs(y, image.Height, i => image[RowsLeft, i]);
         if (Rows.Count == 0) return;
         var middle = (Rows[0].Top + Rows[0].Bottom) / 2;
-        for (var x = 0; x < image.Width; x++)
-        {
-            if (image[x, middle].Equals(Background)) continue;
-            var left = x;
-            while (x < image.Width && !image[x, middle].Equals(Background)) x++;
-            Columns.Add((left, x - 1));
-        }
+        Columns = Runs(0, image.Width, i => image[i, middle]);
     }
 
-    public static async Task<RenderedImage> RenderAsync<T>(T data, int rowsLeft = 74) where T : Data
+    /// <summary>
+    /// The stretches of a scan line, from start to end, whose pixels differ from the background.
+    /// </summary>
+    private static IList<(int, int)> Runs(int start, int end, Func<int, Rgba32> pixel)
+    {
+        var runs = new List<(int, int)>();
+        for (var i = start; i < end; i++)
+        {
+            if (pixel(i).Equals(Background)) continue;
+            var first = i;
+            while (i < end && !pixel(i).Equals(Background)) i++;
+            runs.Add((first, i - 1));
+        }
+        return runs;
+    }
+
+    public static async Task<RenderedImage> RenderAsync<T>(T data) where T : Data
     {
         await Host.InitAsync();
         var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
         try
         {
             await new RacingLeagueTools.Renderer.Renderer().RenderAsync(RenderTheme.Default, file, data);
-            return new RenderedImage(SixLabors.ImageSharp.Image.Load<Rgba32>(file), rowsLeft);
+            return new RenderedImage(SixLabors.ImageSharp.Image.Load<Rgba32>(file));
         }
         finally
         {
