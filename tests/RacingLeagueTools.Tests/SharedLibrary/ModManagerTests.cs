@@ -13,7 +13,7 @@ public class ModManagerTests : IDisposable
 
     public void Dispose() => ThemeFolders.ActivateDefault();
 
-    private static async Task RemoveAsync(ModDescription mod)
+    internal static async Task RemoveAsync(ModDescription mod)
     {
         if (!mod.IsNewRenderer)
             await ThemeFolders.WaitForAsync(Path.Combine(mod.Directory, "render_graphic_settings", "templates", "readme.txt"));
@@ -219,5 +219,27 @@ public class ModManagerTests : IDisposable
         var saved = await Mods.GetPublicVars(glow);
         Assert.Equal("red", saved["accent"].ToString());
         Assert.Equal("mod", saved["from"].ToString());
+    }
+}
+
+/// <summary>
+/// Outside the theme fixture, so the app folder holds only the folders the build ships.
+/// </summary>
+public class ShippedFoldersTests
+{
+    [Fact]
+    public async Task CreateModWorksOnTheShippedFolders()
+    {
+        await Host.InitAsync();
+        foreach (var (isNewRenderer, folders) in new[] { (false, "assets;fonts;images"), (true, "components;fonts;images;global;layouts;localizations") })
+        {
+            foreach (var options in new[] { CreatingModOptions.DirectoriesStructure, CreatingModOptions.AssetsFileStructure, CreatingModOptions.AllFilesStructure })
+            {
+                var mod = await ObjectManager.ModManager.CreateMod(new ModDescription { Name = $"Shipped {isNewRenderer} {options}", Author = "Tester", VersionRaw = "1.0", IsNewRenderer = isNewRenderer }, options);
+                foreach (var folder in folders.Split(';'))
+                    Assert.True(Directory.Exists(Path.Combine(mod.Directory, folder)), folder);
+                await ModManagerTests.RemoveAsync(mod);
+            }
+        }
     }
 }

@@ -11,13 +11,15 @@ public class ThemesCollection : ICollectionFixture<ThemeFolders>
 }
 
 /// <summary>
-/// The app folder's images, an official theme and theme_default, and two user mods, built in
-/// the app folder the host runs in; removed again afterwards, leaving the default theme current.
+/// Files in the app folder's shipped images and theme_default, an official theme and two user
+/// mods, built in the app folder the host runs in; removed again afterwards, leaving the shipped
+/// folders and the default theme current.
 /// </summary>
 public sealed class ThemeFolders : IDisposable
 {
     public static readonly ILogger Logger = new LoggerConfiguration().CreateLogger();
-    private static readonly string[] Created = { "images", "themes", "theme_default", "user" };
+    private static readonly string[] Created = { "themes", "user" };
+    private static readonly string[] Shipped = { "images", "theme_default" };
 
     public ThemeFolders()
     {
@@ -93,6 +95,14 @@ public sealed class ThemeFolders : IDisposable
     {
         foreach (var directory in Created.Where(Directory.Exists))
             Directory.Delete(directory, true);
+        // Each shipped folder keeps its placeholder; what the fixture added inside it goes.
+        foreach (var folder in Shipped.SelectMany(d => Directory.GetFiles(d, ".gitkeep", SearchOption.AllDirectories)).Select(Path.GetDirectoryName).ToList())
+        {
+            foreach (var file in Directory.GetFiles(folder!).Where(f => Path.GetFileName(f) != ".gitkeep"))
+                File.Delete(file);
+            foreach (var directory in Directory.GetDirectories(folder!))
+                Directory.Delete(directory, true);
+        }
     }
 
     public void Dispose()
