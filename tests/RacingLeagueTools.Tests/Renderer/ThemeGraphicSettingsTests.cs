@@ -16,7 +16,7 @@ public class ThemeGraphicSettingsTests : IDisposable
     {
         var mod = await ObjectManager.ModManager.CreateMod(new ModDescription { Name = "Wide", Author = "Tester", VersionRaw = "1.0" }, CreatingModOptions.NoStructure);
         var templates = Path.Combine(mod.Directory, "render_graphic_settings", "templates");
-        await ThemeFolders.WaitForAsync(Path.Combine(templates, "readme.txt"));
+        await ThemeFolders.WaitForAsync(Path.Combine(mod.Directory, "render_graphic_settings", "readme.txt"));
         foreach (var name in new[] { "base", "raceresults", "driverstandings", "teamstandings", "lineup", "statistics" })
             Assert.True(File.Exists(Path.Combine(templates, $"render_{name}.json")), name);
 

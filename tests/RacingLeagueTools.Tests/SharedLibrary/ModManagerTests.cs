@@ -16,7 +16,7 @@ public class ModManagerTests : IDisposable
     internal static async Task RemoveAsync(ModDescription mod)
     {
         if (!mod.IsNewRenderer)
-            await ThemeFolders.WaitForAsync(Path.Combine(mod.Directory, "render_graphic_settings", "templates", "readme.txt"));
+            await ThemeFolders.WaitForAsync(Path.Combine(mod.Directory, "render_graphic_settings", "readme.txt"));
         Mods.RemoveMod(mod);
         await Mods.UpdateModList();
     }
