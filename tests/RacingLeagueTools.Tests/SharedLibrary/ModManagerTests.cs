@@ -158,7 +158,9 @@ public class ModManagerTests : IDisposable
         Assert.False(File.Exists("user/escaped.txt"));
 
         File.Delete("user/mods/climbing.zip");
-        await RemoveAsync(imported);
+        // An imported mod gets no graphic settings written, so there is nothing to wait for.
+        Mods.RemoveMod(imported);
+        await Mods.UpdateModList();
     }
 
     [Fact]
