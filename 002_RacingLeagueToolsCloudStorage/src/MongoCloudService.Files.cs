@@ -29,7 +29,7 @@ partial class MongoCloudService
             return false;
         }        
         
-        if (metadata.DatabaseFileSize > 0 || metadata.DatabaseFileId != ObjectId.Empty)
+        if (existsMeta.DatabaseFileSize > 0 || existsMeta.DatabaseFileId != ObjectId.Empty)
         {
             await RemoveFileAsync(existsMeta.DatabaseFileId, mongoDatabase);
         }

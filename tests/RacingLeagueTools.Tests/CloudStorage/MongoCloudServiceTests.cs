@@ -139,9 +139,12 @@ public class MongoCloudServiceTests : IClassFixture<MongoServerFixture>
         var detached = (await _service.GetAllDatabasesAsync(_cloudId)).Single(m => m.DatabaseId == "db1");
         Assert.Equal(0, detached.DatabaseFileSize);
         Assert.Equal(filesBefore + 2, await StoredFilesCount());
+        // the caller's copy says nothing of the file; the stored one still has it
+        Assert.True(await _service.RemoveAttachedFile(Copy("db3")));
+        Assert.Equal(filesBefore + 1, await StoredFilesCount());
 
         Assert.True(await _service.RemoveDatabaseAsync(Copy("db2")));
-        Assert.Equal(filesBefore + 1, await StoredFilesCount());
+        Assert.Equal(filesBefore, await StoredFilesCount());
         Assert.False(await _service.RemoveDatabaseAsync(Copy("db2")));
         Assert.False(await _service.RemoveAttachedFile(Copy("db2")));
 
