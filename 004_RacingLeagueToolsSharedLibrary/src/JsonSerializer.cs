@@ -36,7 +36,7 @@ public static class JsonSerializer
         // Options match the writer, so files written by SerializeAsync read back. Comments and
         // trailing commas in hand-edited files are accepted. WriteIndented and Encoder only matter
         // when writing.
-        await using FileStream stream = new(filePath, FileMode.Open);
+        await using FileStream stream = new(filePath, FileMode.Open, FileAccess.Read);
         return await System.Text.Json.JsonSerializer.DeserializeAsync<T>(stream, new JsonSerializerOptions { WriteIndented = true, IgnoreNullValues = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, AllowTrailingCommas = true, ReadCommentHandling = JsonCommentHandling.Skip }).ConfigureAwait(false);
     }
 

@@ -138,9 +138,9 @@ public class PathManager : IPathManager
 
     name = name.Trim('\\');
 
-    // The key is built before ".png" is appended, so "flag\\X" and a request for "X.png" are
-    // cached under different keys.
-    var key = type + "\\" + name;
+    // The key is built from the type, the subfolders and the name before ".png" is appended, so
+    // "flag\\X" and a request for "X.png" are cached under different keys.
+    var key = type + "\\" + string.Join("\\", subFolders.Append(name));
     var isLockedToMod = false;
     
     // The cache can hold null for a file that was not found, so a miss is also remembered until
@@ -333,13 +333,12 @@ public class PathManager : IPathManager
   public bool CheckFileExists(string file) => File.Exists(file);
 
   /// <summary>
-  /// Replace acts on every occurrence of the base name in the whole path, including directory parts
-  /// with the same text.
+  /// Only the file name changes; folders with the same text keep their names.
   /// </summary>
   public string AddPrefixToFileName(string fullFilePath, string prefix)
   {
     string pureFileName = Path.GetFileNameWithoutExtension(fullFilePath);
-    return fullFilePath.Replace(pureFileName, pureFileName + prefix);
+    return Path.Combine(Path.GetDirectoryName(fullFilePath), pureFileName + prefix + Path.GetExtension(fullFilePath));
   }
 
   /// <summary>
@@ -392,7 +391,7 @@ public class PathManager : IPathManager
         throw new InvalidOperationException("resource " + resourceName + " not found");
 
       // FileMode.Create truncates an existing file, so a failed copy can leave it partly written;
-      // copy errors are logged, not thrown.
+      // copy errors are logged and thrown on.
       using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
       {
         try
@@ -402,6 +401,7 @@ public class PathManager : IPathManager
         catch (Exception e)
         {
           Log.Error(e, "writing resource {0} to file {1}", resourceName, fileName);
+          throw;
         }
       }
     }

@@ -91,7 +91,7 @@ internal class ModManager : IModManager
 
     public void RemoveMod(ModDescription mod)
     {
-        if (mod.IsCurrent)
+        if (mod.IsCurrent || mod.IsDefaultTheme)
             throw new InvalidOperationException();
         
         var dir = new DirectoryInfo(mod.Directory);
@@ -99,8 +99,8 @@ internal class ModManager : IModManager
     }
 
     /// <summary>
-    /// The zip goes into ModsPath, the same folder CheckModArchives scans, so it is picked up on
-    /// the next list update and handled as an import.
+    /// The zip goes into the user folder, not into ModsPath, which CheckModArchives scans and
+    /// empties of zips on the next list update.
     /// </summary>
     public async Task<bool> ArchiveMod(ModDescription mod)
     {
@@ -108,7 +108,7 @@ internal class ModManager : IModManager
             throw new InvalidOperationException();
         
         var dirPath = mod.Directory;
-        var filePath = Path.Combine(ObjectManager.PathManager.ModsPath, ObjectManager.PathManager.AdaptStringToFileName(mod.Author + "_" + mod.Name) + ".zip");
+        var filePath = Path.Combine(ObjectManager.PathManager.UserDirectory, ObjectManager.PathManager.AdaptStringToFileName(mod.Author + "_" + mod.Name) + ".zip");
         return await Compressor.CompressFolderAsync(dirPath, filePath);
     }
 

@@ -99,8 +99,8 @@ namespace RacingLeagueTools.SharedLibrary.Utils
 
         public static string TrimEndEmptyNewLines(this string text)
         {
-            // Line breaks are removed from both ends: "\r\nabc\r\n" becomes "abc".
-            return text.Trim('\n').Trim('\r','\n');
+            // Only trailing line breaks are removed: "\r\nabc\r\n" becomes "\r\nabc".
+            return text.TrimEnd('\r', '\n');
         }
     }
 }

@@ -38,9 +38,9 @@ namespace RacingLeagueTools.SharedLibrary.Utils
             assetName = Path.GetFileNameWithoutExtension(assetName).ToLower();
 
             // Lookup uses the file name only and ignores case, so "Car.PNG" asks for key "car". A
-            // layout image beats a shared one. A null layoutDirectory makes TryGetValue throw
-            // ArgumentNullException.
-            if (LayoutsIndex.TryGetValue(layoutDirectory?.ToLower(), out var index))
+            // layout image beats a shared one. A null layoutDirectory looks in the shared images
+            // only.
+            if (layoutDirectory != null && LayoutsIndex.TryGetValue(layoutDirectory.ToLower(), out var index))
             {
                 if (index.TryGetValue(assetName, out var path))
                 {
@@ -63,10 +63,10 @@ namespace RacingLeagueTools.SharedLibrary.Utils
             if (!Directory.Exists(imageDirectoryFullPath))
                 return index;
 
-            // All subfolders are scanned. The extension match is case-sensitive, so ".PNG" or
-            // ".JPG" files are not indexed.
+            // All subfolders are scanned. The extension match ignores case, so ".PNG" or ".JPG"
+            // files are indexed too.
             var filePathes = Directory.EnumerateFiles(imageDirectoryFullPath, "*.*", SearchOption.AllDirectories)
-                .Where(s => s.EndsWith(".png") || s.EndsWith(".jpg") || s.EndsWith(".jpeg"));
+                .Where(s => s.EndsWith(".png", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) || s.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase));
 
             foreach (var fileFilePath in filePathes)
             {

@@ -14,6 +14,6 @@ public class ReferenceEqualityComparer : EqualityComparer<object>
     {
         if (obj == null) return 0;
 
-        return obj.GetHashCode();
+        return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
     }
 }

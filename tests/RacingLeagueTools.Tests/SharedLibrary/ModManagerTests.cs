@@ -139,7 +139,7 @@ public class ModManagerTests : IDisposable
     public async Task ArchivedAndDroppedZipsAreImportedOrUpgradeOnlyToAHigherVersion()
     {
         Assert.True(await Mods.ArchiveMod(ThemeFolders.Mod("Neon")));
-        Assert.True(File.Exists("user/mods/ann_neon.zip"));
+        Assert.True(File.Exists("user/ann_neon.zip"));
         await Assert.ThrowsAsync<InvalidOperationException>(() => Mods.ArchiveMod(Mods.DefaultNewRendererMod));
 
         Zip("user/mods/neon_v2.zip", new Dictionary<string, string> { ["mod_description.json"] = Description("Neon", "2.0"), ["assets/common/extra.png"] = "png" });
@@ -156,8 +156,10 @@ public class ModManagerTests : IDisposable
         Assert.True(File.Exists("user/mods/climbing.zip"));
         Assert.DoesNotContain(Mods.GetMods(), m => m.Name == "Climber");
         Assert.False(File.Exists("user/escaped.txt"));
+        Assert.True(File.Exists("user/ann_neon.zip"), "the archive outlives a list update");
 
         File.Delete("user/mods/climbing.zip");
+        File.Delete("user/ann_neon.zip");
         // An imported mod gets no graphic settings written, so there is nothing to wait for.
         Mods.RemoveMod(imported);
         await Mods.UpdateModList();
@@ -172,6 +174,8 @@ public class ModManagerTests : IDisposable
         Assert.Throws<InvalidOperationException>(() => Mods.RemoveMod(Mods.CurrentMod));
 
         ThemeFolders.ActivateDefault();
+        Assert.Throws<InvalidOperationException>(() => Mods.RemoveMod(Mods.DefaultNewRendererMod));
+        Assert.True(Directory.Exists(ObjectManager.PathManager.RendererRootPath));
         Mods.RemoveMod(ThemeFolders.Mod("Spare"));
         Assert.False(File.Exists(copy));
     }

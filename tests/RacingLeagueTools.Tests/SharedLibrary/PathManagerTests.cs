@@ -52,11 +52,16 @@ public class PathManagerTests : IDisposable
     }
 
     [Fact]
-    public void LogosTryEachNameAndAvatarsOnlyTheUserFolder()
+    public async Task LogosTryEachNameAndAvatarsOnlyTheUserFolder()
     {
         Assert.Equal(Full("images/logos/teams/red_bull_v1_2.png"), Paths.GetLogoPath("team", null, "missing", "red_bull_v1.2"));
         Assert.Null(Paths.GetLogoPath("car", "red_bull_v1.2"));
         Assert.Throws<ArgumentException>(() => Paths.GetLogoPath("planet", "x"));
+
+        var cached = new PathManager();
+        await cached.Init(ThemeFolders.Logger, UserDirectorySource.AppDirectory, true);
+        Assert.NotNull(cached.GetLogoPath("team", "red_bull_v1.2"));
+        Assert.Null(cached.GetLogoPath("car", "red_bull_v1.2"));
 
         Assert.Equal(Full("user/images/driver_avatars/ann.png"), Paths.GetAvatarPath("ann"));
         Assert.Null(Paths.GetAvatarPath("bob"));
@@ -120,6 +125,7 @@ public class PathManagerTests : IDisposable
         Assert.Null(Paths.GetRendererAssetPath(AssetType.Image, "race", " "));
 
         var glow = ThemeFolders.Activate("Glow");
+        ThemeFolders.Write("user/mods/glow/images/upper.PNG");
         await Paths.UpdateIndex();
         Assert.Equal(Full("user/mods/glow/fonts/theme.ttf"), Full(Paths.GetRendererAssetPath(AssetType.Font, "race", "theme.ttf")));
         Assert.Equal(Full("user/mods/glow/images/shared.png"), Full(Paths.GetRendererAssetPath(AssetType.Image, "race", "images/shared.png")));
@@ -128,6 +134,9 @@ public class PathManagerTests : IDisposable
         Assert.Equal(Full("theme_default/layouts/race/images/logo.png"), Full(Paths.GetRendererAssetPath(AssetType.Image, "race", "logo.png")));
         Assert.Equal(Full("theme_default/images/logo.png"), Full(Paths.GetRendererAssetPath(AssetType.Image, "standings", "logo")));
         Assert.Null(Paths.GetRendererAssetPath(AssetType.Image, "race", "missing"));
+        Assert.Equal(Full("user/mods/glow/images/upper.PNG"), Full(Paths.GetRendererAssetPath(AssetType.Image, "race", "upper")));
+        // no layout: the shared images alone
+        Assert.Equal(Full("user/mods/glow/images/shared.png"), Full(Paths.GetRendererAssetPath(AssetType.Image, null, "shared")));
     }
 
     [Fact]
@@ -154,6 +163,7 @@ public class PathManagerTests : IDisposable
         Assert.Equal("team_a1", Paths.AdaptStringToFileName("Team A-1"));
         Assert.Throws<ArgumentException>(() => Paths.AdaptStringToFileName(""));
         Assert.Equal("user/temp/logo_dark.png", Paths.AddPrefixToFileName("user/temp/logo.png", "_dark"));
+        Assert.Equal("user/logo/logo_dark.png", Paths.AddPrefixToFileName("user/logo/logo.png", "_dark"));
 
         ThemeFolders.Write("user/temp/copy-from/sub/a.json", "{}");
         ThemeFolders.Write("user/temp/copy-to/sub/a.json", "old");

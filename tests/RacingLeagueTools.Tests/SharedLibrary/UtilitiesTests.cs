@@ -24,7 +24,7 @@ public class UtilitiesTests
         Assert.Equal("short", "short".TruncateLongStringAtWord(8));
         Assert.Throws<ArgumentOutOfRangeException>(() => "x".TruncateLongStringAtWord(0));
 
-        Assert.Equal("abc", "\r\nabc\r\n\n".TrimEndEmptyNewLines());
+        Assert.Equal("\r\nabc", "\r\nabc\r\n\n".TrimEndEmptyNewLines());
     }
 
     [Fact]
