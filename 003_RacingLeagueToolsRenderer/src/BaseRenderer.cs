@@ -264,7 +264,7 @@ abstract class BaseRenderer<TData> where TData : Data
         var thead = new List<TextElement>();
         var lineElement = ImageElements["driverLine"];
         
-        var drrLine = TryAssetImageLoad(DriverLineFile);
+        using var drrLine = TryAssetImageLoad(DriverLineFile);
         var lineImageInitialWidth = drrLine.Width;
 
         var isRenderDriverPicture = data.IsRenderDriverPicture;
@@ -378,9 +378,9 @@ abstract class BaseRenderer<TData> where TData : Data
                         new PointF(imgTeamLabelElement.Position.X, imgTeamLabelElement.Position.Y),
                         new PointF(imgTeamLabelElement.Position.X + GlobalSettings["teamLabelWidth"], imgTeamLabelElement.Position.Y),
                         new PointF(imgTeamLabelElement.Position.X + GlobalSettings["teamLabelWidth"],
-                            GlobalSettings["teamLabelWidth"] + GlobalSettings["teamLabelHeight"]),
+                            imgTeamLabelElement.Position.Y + GlobalSettings["teamLabelHeight"]),
                         new PointF(imgTeamLabelElement.Position.X,
-                            GlobalSettings["teamLabelWidth"] + GlobalSettings["teamLabelHeight"])
+                            imgTeamLabelElement.Position.Y + GlobalSettings["teamLabelHeight"])
                     )
                 );
             }
@@ -410,8 +410,7 @@ abstract class BaseRenderer<TData> where TData : Data
             //position jump
             if (isRenderJump && driver.PositionJump != 0)
             {
-                var driverJump = GetImageArrowUp();
-                if (driver.PositionJump < 0) driverJump = GetImageArrowDown();
+                var driverJump = driver.PositionJump < 0 ? GetImageArrowDown() : GetImageArrowUp();
                 
                 ImageElements["arrow"]
                     .Copy()

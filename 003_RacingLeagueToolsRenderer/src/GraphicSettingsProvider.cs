@@ -1211,7 +1211,7 @@ namespace RacingLeagueTools.Renderer
 
             try
             {
-                await using var stream = new FileStream(filePath, FileMode.Open);
+                await using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                 // The same converters as in Serialize are used, so colours, fonts, text options
                 // and alignments round-trip in a single format.
                 result = await JsonSerializer.DeserializeAsync<T>(stream, new JsonSerializerOptions

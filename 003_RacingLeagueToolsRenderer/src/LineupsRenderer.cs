@@ -159,14 +159,12 @@ namespace RacingLeagueTools.Renderer
 				//add team colour line
 				if ( !driver.TeamColor.GetColor().IsDefault() && !( driver.Role == DriverRole.Reserve ) )
 				{
-					// The stripe's bottom edge is teamLabelWidth plus teamLabelHeight, not the
-					// label's Y plus its height.
 					driverLine.Mutate( x => x.FillPolygon( driver.TeamColor.GetColor(), new PointF[]
 					{
 						new PointF(ImageElements["teamLabel"].Position.X, ImageElements["teamLabel"].Position.Y),
 						new PointF(ImageElements["teamLabel"].Position.X + GlobalSettings["teamLabelWidth"], ImageElements["teamLabel"].Position.Y),
-						new PointF(ImageElements["teamLabel"].Position.X + GlobalSettings["teamLabelWidth"], GlobalSettings["teamLabelWidth"] + GlobalSettings["teamLabelHeight"]),
-						new PointF(ImageElements["teamLabel"].Position.X, GlobalSettings["teamLabelWidth"] + GlobalSettings["teamLabelHeight"])
+						new PointF(ImageElements["teamLabel"].Position.X + GlobalSettings["teamLabelWidth"], ImageElements["teamLabel"].Position.Y + GlobalSettings["teamLabelHeight"]),
+						new PointF(ImageElements["teamLabel"].Position.X, ImageElements["teamLabel"].Position.Y + GlobalSettings["teamLabelHeight"])
 					} ) );
 				}
 

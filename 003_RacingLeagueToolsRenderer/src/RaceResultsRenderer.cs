@@ -153,7 +153,8 @@ namespace RacingLeagueTools.Renderer {
                 }.SetImage(curImage)
                 .SetVerticalCenterOf(columnSep)
                 .SetHorizontalCenterOf(columnSep)
-                .Render(ref img);
+                .Render(ref img)
+                .Dispose();
                 images.Add(img);
             }
 

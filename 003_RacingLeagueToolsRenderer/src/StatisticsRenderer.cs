@@ -33,8 +33,8 @@ namespace RacingLeagueTools.Renderer {
             var allMainValuesNormal = data.DriversData.All(d => (d.MainValueString?.Length ?? 0) <= 4);
             if (allMainValuesNormal)
             {
-                // This updates the shared settings element, so the big style carries over to later
-                // renders that use the same settings.
+                // GetSettings builds the settings anew for every render, so the big style holds for
+                // this card only.
                 GraphicSettings.TextElements["mainValue"].Update(GraphicSettings.TextElements["mainValueBig"]);
             }
 
@@ -48,8 +48,8 @@ namespace RacingLeagueTools.Renderer {
             int width)> GetColumns(StatisticsData data) 
         {
             var lines = base.GetColumns(data);
-            // With no drivers only the base columns are returned and ColumnsData is not read.
-            if (data.Drivers is null || data.Drivers.Count == 0)
+            // With no drivers or no column data only the base columns are returned.
+            if (data.Drivers is null || data.Drivers.Count == 0 || data.ColumnsData is null)
                 return lines;
 
             ColumnDataValues prevData = null;

@@ -36,11 +36,9 @@ namespace RacingLeagueTools.Renderer.Helpers
             }
 
             var newPoint = new Point(x, y);
-            // The text is drawn at source.Position, not at the margin-adjusted x and y computed
-            // above, so margins do not change where this text lands.
             var textOptions = new TextOptions(source.TextOptions)
             {
-                Origin = source.Position,
+                Origin = newPoint,
                 Font = source.Font,
                 WrappingLength = source.TextOptions.WrappingLength > 0 ? source.TextOptions.WrappingLength : 0
             };
@@ -78,9 +76,9 @@ namespace RacingLeagueTools.Renderer.Helpers
             {
                 case HorizontalAlignment.Left: x += desiredWidth + source.MarginLeft; break;
                 case HorizontalAlignment.Right: break;
-                // Center moves by half the measured width plus MarginLeft minus MarginTop, e.g.
-                // width 80, MarginLeft 5, MarginTop 2 gives x + 43.
-                case HorizontalAlignment.Center: x += desiredWidth / 2 + source.MarginLeft - source.MarginTop; break;
+                // Center moves by half the measured width plus MarginLeft minus MarginRight, e.g.
+                // width 80, MarginLeft 5, MarginRight 2 gives x + 43.
+                case HorizontalAlignment.Center: x += desiredWidth / 2 + source.MarginLeft - source.MarginRight; break;
             }
 
             source.Position = new Point(x, source.Position.Y);
@@ -290,7 +288,7 @@ namespace RacingLeagueTools.Renderer.Helpers
             {
                 case HorizontalAlignment.Left: x += desiredWidth + source.MarginLeft; break;
                 case HorizontalAlignment.Right: break;
-                case HorizontalAlignment.Center: x += desiredWidth / 2 + source.MarginLeft - source.MarginTop; break;
+                case HorizontalAlignment.Center: x += desiredWidth / 2 + source.MarginLeft - source.MarginRight; break;
             }
 
             source.Position = new Point(x, source.Position.Y);
@@ -457,9 +455,9 @@ namespace RacingLeagueTools.Renderer.Helpers
             source = (TextElement)source.Update((GraphicElement)newElement);
             if (!string.IsNullOrEmpty(newElement.Text)) source.Text = newElement.Text;
             if (newElement.Font is not null) source.Font = newElement.Font;
-            // This assigns the template's TextOptions instance itself rather than a copy, so later
-            // alignment changes by RenderOf also alter the template's options.
-            if(newElement.TextOptions is not null) source.TextOptions = newElement.TextOptions;
+            // A copy of the template's TextOptions is taken, so later alignment changes by RenderOf
+            // leave the template's options alone.
+            if(newElement.TextOptions is not null) source.TextOptions = new TextOptions(newElement.TextOptions);
             return source;
         }
 
@@ -468,12 +466,12 @@ namespace RacingLeagueTools.Renderer.Helpers
         public static ImageElement Update(this ImageElement source, ImageElement newElement)
         {
             source = (ImageElement)source.Update((GraphicElement)newElement);
-            // The old image is disposed before it is replaced, and the template's image object is
-            // then shared with source.
+            // The old image is disposed before it is replaced by a copy of the template's image, so
+            // the template and other elements updated from it keep theirs.
             if (newElement.Image is not null)
             {
                 source.Image?.Dispose();
-                source.Image = newElement.Image;
+                source.Image = newElement.Image.CloneImage();
             }
             if (newElement.DesiredHeight > 0) source.DesiredHeight = newElement.DesiredHeight;
             if (newElement.DesiredWidth > 0) source.DesiredWidth = newElement.DesiredWidth;
@@ -528,23 +526,16 @@ namespace RacingLeagueTools.Renderer.Helpers
             return source;
         }
 
-        /// <summary>
-        /// This sets vertical, not horizontal, alignment on the text while moving X to the host's
-        /// centre.
-        /// </summary>
         public static TextElement SetHorizontalCenterOf(this TextElement source, Image host)
         {
-            source.TextOptions.VerticalAlignment = VerticalAlignment.Center;
+            source.TextOptions.HorizontalAlignment = HorizontalAlignment.Center;
             source.SetPositionX(host.Width / 2);
             return source;
         }
 
-        /// <summary>
-        /// This sets VerticalAlignment while centring X.
-        /// </summary>
         public static ImageElement SetHorizontalCenterOf(this ImageElement source, Image host)
         {
-            source.VerticalAlignment = VerticalAlignment.Center;
+            source.HorizontalAlignment = HorizontalAlignment.Center;
             source.SetPositionX(host.Width / 2);
             return source;
         }

@@ -94,10 +94,10 @@ namespace RacingLeagueTools.Renderer.Helpers
 		public static Image TransformImageByWidth(this Image imgSource, int newWidth)
 		{
 			// Получим части изображения
-			var imgLeft = imgSource.Clone(x => x.Crop(new Rectangle(0, 0, newWidth / 2, imgSource.Height)));
+			using var imgLeft = imgSource.Clone(x => x.Crop(new Rectangle(0, 0, newWidth / 2, imgSource.Height)));
 			// Both halves are newWidth / 2 wide, so for an odd width the last column stays
 			// transparent; e.g. 101 gives two 50-pixel halves.
-			var imgRight = imgSource.Clone(x => x.Crop(new Rectangle(imgSource.Width - newWidth / 2, 0, newWidth / 2, imgSource.Height)));
+			using var imgRight = imgSource.Clone(x => x.Crop(new Rectangle(imgSource.Width - newWidth / 2, 0, newWidth / 2, imgSource.Height)));
 
 			// The source image is disposed here, so callers must use only the returned image
 			// afterwards.
@@ -197,8 +197,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 
 			// determine color
 			Rgba32 pixel = txtSource.Color.ToPixel<Rgba32>();
-			// Channels are bytes, so the additions and subtractions below wrap around modulo 256
-			// rather than clamping.
+			// Channels are bytes; the additions and subtractions below stop at 255 and 0.
 			byte r = pixel.R;
 			byte g = pixel.G;
 			byte b = pixel.B;
@@ -237,9 +236,9 @@ namespace RacingLeagueTools.Renderer.Helpers
 				// зелёный
 				byte green = Convert.ToByte(Math.Round(level1 * 100f));
 
-				r += red;
-				g -= green;
-				b -= green;
+				r = (byte)Math.Min(r + red, 255);
+				g = (byte)Math.Max(g - green, 0);
+				b = (byte)Math.Max(b - green, 0);
 
 				txtSource.Color = Color.FromRgba(r, g, b, a);
 
@@ -262,9 +261,9 @@ namespace RacingLeagueTools.Renderer.Helpers
 				// зелёный
 				byte green = Convert.ToByte(Math.Round(level1 * 70d));
 
-				r -= green;
-				g += red;
-				b -= green;
+				r = (byte)Math.Max(r - green, 0);
+				g = (byte)Math.Min(g + red, 255);
+				b = (byte)Math.Max(b - green, 0);
 
 				txtSource.Color = Color.FromRgba(r, g, b, a);
 
@@ -321,6 +320,8 @@ namespace RacingLeagueTools.Renderer.Helpers
 
 			double longPart = 0;
 			float level = dataValue.Level;
+			// check limits
+			if (level > 1f) level = 1f;
 			int i = 1;
 
 			// найдём диапазон цветов в который попадает нужный нам оффсет
@@ -330,8 +331,8 @@ namespace RacingLeagueTools.Renderer.Helpers
 				// level.
 				longPart = gradientStops[i].Offset / 100d;
 
-				// The first stop at or past the level closes the range; a level above 1 leaves i
-				// at Count.
+				// The first stop at or past the level closes the range; the last stop, pinned to
+				// 100, closes it for any level up to 1.
 				if (longPart >= level)
 					break;
 			}

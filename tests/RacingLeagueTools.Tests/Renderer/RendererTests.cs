@@ -138,6 +138,11 @@ public class RendererTests
         var driverBased = await RenderedImage.RenderAsync(GraphicsData.Lineups(LineupsBasedType.Driver));
         Assert.Equal(6, driverBased.Rows.Count);
         Assert.NotEqual(image.Ink(0), driverBased.Ink(0));
+
+        // the team colour stripe is teamLabelHeight tall
+        var (top, bottom) = image.Rows[0];
+        Assert.Equal(64, Enumerable.Range(0, image.Image.Width)
+            .Max(x => Enumerable.Range(top, bottom - top + 1).Count(y => image.Image[x, y].Equals(new SixLabors.ImageSharp.PixelFormats.Rgba32(200, 40, 40)))));
     }
 
     [Fact]
@@ -156,6 +161,10 @@ public class RendererTests
         var data = GraphicsData.Statistics();
         data.FooterDescription = null;
         Assert.Equal(6, (await RenderedImage.RenderAsync(data)).Rows.Count);
+
+        data = GraphicsData.Statistics();
+        data.ColumnsData = null;
+        Assert.Single((await RenderedImage.RenderAsync(data)).Columns);
     }
 
     private static SixLabors.ImageSharp.PixelFormats.Rgba32 InkColour(RenderedImage image, int row, int column)
