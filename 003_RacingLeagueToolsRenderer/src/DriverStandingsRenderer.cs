@@ -55,8 +55,8 @@ namespace RacingLeagueTools.Renderer
 			var driverLineWidth = background.Width;
 
 			var winsTextElement = TextElements["dataTextWins"];
-			var sillersTextElement = TextElements["dataTextSilvers"];
-			var broozesTextElement = TextElements["dataTextBronzes"];
+			var silversTextElement = TextElements["dataTextSilvers"];
+			var bronzesTextElement = TextElements["dataTextBronzes"];
 			var fastLapsTextElement = TextElements["dataTextFastLaps"];
 			var startsTextElement = TextElements["dataTextStarts"];
 
@@ -65,8 +65,8 @@ namespace RacingLeagueTools.Renderer
 			var resultingColumnHeaders = new List<TextElement>
 			{
 				new TextElement( "1st" ).SetPositionX( winsTextElement.Position.X ).AddPositionX( lineElement.MarginLeft ),
-				new TextElement( "2nd" ).SetPositionX( sillersTextElement.Position.X  ).AddPositionX( lineElement.MarginLeft ),
-				new TextElement( "3rd" ).SetPositionX( broozesTextElement.Position.X  ).AddPositionX( lineElement.MarginLeft ),
+				new TextElement( "2nd" ).SetPositionX( silversTextElement.Position.X  ).AddPositionX( lineElement.MarginLeft ),
+				new TextElement( "3rd" ).SetPositionX( bronzesTextElement.Position.X  ).AddPositionX( lineElement.MarginLeft ),
 				new TextElement( "FL" ).SetPositionX( fastLapsTextElement.Position.X  ).AddPositionX( lineElement.MarginLeft ),
 				new TextElement( "Races" ).SetPositionX( startsTextElement.Position.X  ).AddPositionX( lineElement.MarginLeft )
 			};
@@ -98,12 +98,12 @@ namespace RacingLeagueTools.Renderer
 					.SetText( driver.Wins )
 					.SetVerticalCenterOf( driverLine )
 					.Render( ref driverLine );
-				sillersTextElement
+				silversTextElement
 					.Copy()
 					.SetText( driver.Silvers )
 					.SetVerticalCenterOf( driverLine )
 					.Render( ref driverLine );
-				broozesTextElement
+				bronzesTextElement
 					.Copy()
 					.SetText( driver.Bronzes )
 					.SetVerticalCenterOf( driverLine )

@@ -115,11 +115,11 @@ namespace RacingLeagueTools.Renderer {
                     val += steward;
                 itemsName.Add(val);
             }
-            // Despite its name this is the column width: the widest combined text plus the
-            // divider's left and right padding.
-            var maxImageHeight = itemsName.Max(d => RendererHelpers.GetTextWidth(d, textPenGame.Font));
-            maxImageHeight += divider.PaddingLeft + divider.PaddingRight;
-            columnSep = RendererHelpers.TransformImageByWidth(columnSep, maxImageHeight);
+            // The column width: the widest combined text plus the divider's left and right
+            // padding.
+            var maxImageWidth = itemsName.Max(d => RendererHelpers.GetTextWidth(d, textPenGame.Font));
+            maxImageWidth += divider.PaddingLeft + divider.PaddingRight;
+            columnSep = RendererHelpers.TransformImageByWidth(columnSep, maxImageWidth);
 
             for (var i = 0; i < dataPenGame.Count; i++)
             {
@@ -159,7 +159,7 @@ namespace RacingLeagueTools.Renderer {
             }
 
             // Returns the original separator, not the colorized copy used for drawing rows.
-            return (sep, images, headers, maxImageHeight);
+            return (sep, images, headers, maxImageWidth);
         }
 
         protected (ImageElement Separator, IList<Image> Lines, IList<TextElement> Headers, int ColumnWidth) GetTeamPenaltiesLines(
@@ -205,18 +205,18 @@ namespace RacingLeagueTools.Renderer {
             var tyreElement = ImageElements["fastestLapTyre"];
             // The width counts the tyre icon and its margins only for drivers with a tyre value,
             // so the column fits the widest lap time plus icon.
-            var maxImageHeight = data.DriversData.Where(d => !string.IsNullOrEmpty(d.FastestLap))
+            var maxImageWidth = data.DriversData.Where(d => !string.IsNullOrEmpty(d.FastestLap))
                 .Max(d => {
                     var val = RendererHelpers.GetTextWidth(d.FastestLap, textElement.Font);
                     if (d.FastestLapTyres is not null)
                         val += tyreElement.ScaleWidth + tyreElement.MarginLeft + tyreElement.MarginRight;
                     return val;
                 });
-            maxImageHeight += sep.PaddingLeft + sep.PaddingRight;
+            maxImageWidth += sep.PaddingLeft + sep.PaddingRight;
 
             var images = new List<Image>();
             var columnSep = GetDataLine();
-            columnSep = RendererHelpers.TransformImageByWidth(columnSep, maxImageHeight);
+            columnSep = RendererHelpers.TransformImageByWidth(columnSep, maxImageWidth);
 
             foreach (var d in data.DriversData)
             {
@@ -259,7 +259,7 @@ namespace RacingLeagueTools.Renderer {
                 images.Add(img);
             }
 
-            return (sep, images, headers, maxImageHeight);
+            return (sep, images, headers, maxImageWidth);
         }
 
         /// <summary>

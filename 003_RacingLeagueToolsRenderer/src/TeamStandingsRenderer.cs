@@ -39,7 +39,7 @@ namespace RacingLeagueTools.Renderer
         /// </summary>
         protected (ImageElement, IList<Image>, IList<TextElement>, int) GetDataLines(TeamStandingsData data)
         {
-            ImageElement image = ImageElements["dataLine"];
+            ImageElement lineElement = ImageElements["dataLine"];
 
             List<Image> images = new();
 
@@ -48,17 +48,17 @@ namespace RacingLeagueTools.Renderer
             var valueWins = TextElements["dataTextWins"];
             var valueSilvers = TextElements["dataTextSilvers"];
             var valueBronzes = TextElements["dataTextBronzes"];
-            var valueFastenstLaps = TextElements["dataTextFastLaps"];
+            var valueFastLaps = TextElements["dataTextFastLaps"];
             var valueStarts = TextElements["dataTextStarts"];
 
             // The fourth header reads "Races" and sits at the fast-laps X position. Starts are
             // drawn at that same X further down, so the header and the values line up.
-            List<TextElement> teams = new()
+            List<TextElement> columnHeaders = new()
             {
-                new TextElement("1st").SetPositionX(valueWins.Position.X).AddPositionX(image.MarginLeft),
-                new TextElement("2nd").SetPositionX(valueSilvers.Position.X).AddPositionX(image.MarginLeft),
-                new TextElement("3rd").SetPositionX(valueBronzes.Position.X).AddPositionX(image.MarginLeft),
-                new TextElement("Races").SetPositionX(valueFastenstLaps.Position.X).AddPositionX(image.MarginLeft)
+                new TextElement("1st").SetPositionX(valueWins.Position.X).AddPositionX(lineElement.MarginLeft),
+                new TextElement("2nd").SetPositionX(valueSilvers.Position.X).AddPositionX(lineElement.MarginLeft),
+                new TextElement("3rd").SetPositionX(valueBronzes.Position.X).AddPositionX(lineElement.MarginLeft),
+                new TextElement("Races").SetPositionX(valueFastLaps.Position.X).AddPositionX(lineElement.MarginLeft)
             };
 
             for (int i = 0; i < data.DriversData.Count; i++)
@@ -87,12 +87,12 @@ namespace RacingLeagueTools.Renderer
                 valueSilvers.Copy().SetText(currentDriver.Silvers).SetVerticalCenterOf(img).Render(ref img);
                 valueBronzes.Copy().SetText(currentDriver.Bronzes).SetVerticalCenterOf(img).Render(ref img);
                 // Starts take the fast-laps X, which overrides the X stored on the starts element.
-                valueStarts.Copy().SetText(currentDriver.Starts).SetVerticalCenterOf(img).SetPositionX(valueFastenstLaps.Position.X).Render(ref img);
+                valueStarts.Copy().SetText(currentDriver.Starts).SetVerticalCenterOf(img).SetPositionX(valueFastLaps.Position.X).Render(ref img);
                 
                 images.Add(img);
             }
 
-            return (image, images, teams, asset.Width);
+            return (lineElement, images, columnHeaders, asset.Width);
         }
     }
 }
