@@ -168,7 +168,7 @@ namespace RacingLeagueTools.Renderer
                 return;
 
             var settingsDir = Path.Combine(mod.Directory, "render_graphic_settings/");
-            var templateDir = Path.Combine(settingsDir, $"templates/");
+            var templateDir = Path.Combine(settingsDir, "templates/");
 
             // If the template folder can't be created, the whole export is silently skipped.
             if (!Directory.Exists(templateDir))
@@ -1132,11 +1132,9 @@ namespace RacingLeagueTools.Renderer
             if (!File.Exists(file))
                 return null;
 
-            // Reads the same path that was just checked. Blocking on .Result runs the async read
-            // synchronously, so a parse failure surfaces as an AggregateException wrapping the
-            // InvalidDataException.
-            var result = Deserialize<GraphicSettings>(GetSettingsFullFileName(data)).Result;
-            return result;
+            // Blocking on .Result runs the async read synchronously, so a parse failure surfaces
+            // as an AggregateException wrapping the InvalidDataException.
+            return Deserialize<GraphicSettings>(file).Result;
         }
 
         private static string GetSettingsFullFileName<T>(T data, bool isTemplate = false, string dir = null) where T : Data
@@ -1153,11 +1151,11 @@ namespace RacingLeagueTools.Renderer
             // Builds the name as "render_" plus the type name with "Data" removed, lowercased. For
             // example, RaceResultsData becomes "render_raceresults.json" and null becomes
             // "render_base.json".
-            string fileName = $"render_";
+            string fileName = "render_";
             if (data == null)
                 fileName += "base";
             else
-                fileName += $"{data.GetType().Name}";
+                fileName += data.GetType().Name;
 
             // Replace removes every "Data" in the name, not only a suffix. The name is lowercased
             // only after the replace, so "data" in lowercase would be kept.

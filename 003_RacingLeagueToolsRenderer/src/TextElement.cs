@@ -27,8 +27,6 @@ namespace RacingLeagueTools.Renderer {
 		/// GradientStops are shared.
 		/// </summary>
 		public object Clone() {
-			// This copy is never assigned; the clone takes the original Font.
-			var font = new Font(Font, Font.Size);
 			return new TextElement( ) {
 				Position = Position,
 				MarginLeft = MarginLeft,

@@ -284,7 +284,7 @@ namespace RacingLeagueTools.Renderer.Helpers
 				// From 0.8 upward the base colour is discarded; red and blue run 180 to 250, green
 				// stays 80.
 				r = Convert.ToByte(180 + blue);
-				g = Convert.ToByte(80);
+				g = 80;
 				b = Convert.ToByte(180 + blue);
 
 				txtSource.Color = Color.FromRgba(r, g, b, a);
