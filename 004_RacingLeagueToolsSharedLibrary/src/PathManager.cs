@@ -508,7 +508,7 @@ public class PathManager : IPathManager
     // With inheritance off, a mod's options fully replace the defaults.
     if (!IsModUsed || IsUseDefaultThemeInheritance)
     {
-      var rootDefaultDirectory = Path.Combine(new[] { RendererRootPath });
+      var rootDefaultDirectory = RendererRootPath;
       var globalOption = Path.Combine(rootDefaultDirectory, "global", optionFile);
       if (File.Exists(globalOption) && IsFileNonEmpty(globalOption))
         result.Add(globalOption);
@@ -525,18 +525,18 @@ public class PathManager : IPathManager
 
     if (IsModUsed)
     {
-      var rootDefaultDirectory = Path.Combine(new[] { ActiveModPath });
-      var themeOption = Path.Combine(rootDefaultDirectory, "global", optionFile);
+      var rootModDirectory = ActiveModPath;
+      var themeOption = Path.Combine(rootModDirectory, "global", optionFile);
 
       if (File.Exists(themeOption) && IsFileNonEmpty(themeOption))
         result.Add(themeOption);
 
-      themeOption = Path.Combine(rootDefaultDirectory, layoutDirectory, optionFile);
+      themeOption = Path.Combine(rootModDirectory, layoutDirectory, optionFile);
       if (File.Exists(themeOption) && IsFileNonEmpty(themeOption)) result.Add(themeOption);
 
       if (layerName != null)
       {
-        themeOption = Path.Combine(rootDefaultDirectory, layoutDirectory, layerName, optionFile);
+        themeOption = Path.Combine(rootModDirectory, layoutDirectory, layerName, optionFile);
         if (File.Exists(themeOption) && IsFileNonEmpty(themeOption)) result.Add(themeOption);
       }
     }
@@ -549,7 +549,7 @@ public class PathManager : IPathManager
     var result = new List<string>();
     if (!IsModUsed || IsUseDefaultThemeInheritance)
     {
-      var rootDefaultDirectory = Path.Combine(new[] { RendererRootPath });
+      var rootDefaultDirectory = RendererRootPath;
 
       var varFilePath = Path.Combine(rootDefaultDirectory, "global", "global_vars.json");
       if (File.Exists(varFilePath) && IsFileNonEmpty(varFilePath)) result.Add(varFilePath);
@@ -569,20 +569,20 @@ public class PathManager : IPathManager
 
     if (IsModUsed)
     {
-      var rootDefaultDirectory = Path.Combine(new[] { ActiveModPath });
+      var rootModDirectory = ActiveModPath;
 
-      var globalVarsFilePath = Path.Combine(rootDefaultDirectory, "global", "global_vars.json");
+      var globalVarsFilePath = Path.Combine(rootModDirectory, "global", "global_vars.json");
       if (File.Exists(globalVarsFilePath) && IsFileNonEmpty(globalVarsFilePath)) result.Add(globalVarsFilePath);
 
-      globalVarsFilePath = Path.Combine(rootDefaultDirectory, layoutDirectory, "vars.json");
+      globalVarsFilePath = Path.Combine(rootModDirectory, layoutDirectory, "vars.json");
       if (File.Exists(globalVarsFilePath) && IsFileNonEmpty(globalVarsFilePath)) result.Add(globalVarsFilePath);
 
       if (layerName != null)
       {
-        globalVarsFilePath = Path.Combine(rootDefaultDirectory, layoutDirectory, layerName, "vars.json");
+        globalVarsFilePath = Path.Combine(rootModDirectory, layoutDirectory, layerName, "vars.json");
         if (File.Exists(globalVarsFilePath) && IsFileNonEmpty(globalVarsFilePath)) result.Add(globalVarsFilePath);
       }
-      globalVarsFilePath = Path.Combine(rootDefaultDirectory, "global", "public_vars.json");
+      globalVarsFilePath = Path.Combine(rootModDirectory, "global", "public_vars.json");
       if (File.Exists(globalVarsFilePath) && IsFileNonEmpty(globalVarsFilePath)) result.Add(globalVarsFilePath);
     }
 
@@ -688,11 +688,11 @@ public class PathManager : IPathManager
       // when no image extension appears anywhere in the name.
       if (assetName.Contains('\\') || assetName.Contains('/'))
       {
-        var isType = true;
-        if (assetName.Contains(".png", StringComparison.InvariantCultureIgnoreCase)) isType = false;
-        if (assetName.Contains(".jpg", StringComparison.InvariantCultureIgnoreCase)) isType = false;
-        if (assetName.Contains(".jpeg", StringComparison.InvariantCultureIgnoreCase)) isType = false;
-        if (isType) assetName += ".png";
+        var isWithoutImageExtension = true;
+        if (assetName.Contains(".png", StringComparison.InvariantCultureIgnoreCase)) isWithoutImageExtension = false;
+        if (assetName.Contains(".jpg", StringComparison.InvariantCultureIgnoreCase)) isWithoutImageExtension = false;
+        if (assetName.Contains(".jpeg", StringComparison.InvariantCultureIgnoreCase)) isWithoutImageExtension = false;
+        if (isWithoutImageExtension) assetName += ".png";
 
         if (IsModUsed)
         {
@@ -700,8 +700,8 @@ public class PathManager : IPathManager
           if (File.Exists(assetModFilePath)) return assetModFilePath;
         }
 
-        var rootDefaultDirectory = Path.Combine(RendererRootPath, assetName);
-        if (File.Exists(rootDefaultDirectory)) return rootDefaultDirectory;
+        var defaultAssetFilePath = Path.Combine(RendererRootPath, assetName);
+        if (File.Exists(defaultAssetFilePath)) return defaultAssetFilePath;
       }
       else
       {
@@ -732,8 +732,8 @@ public class PathManager : IPathManager
     {
       // Only subfolders holding a file whose name contains "layer.json" count as layers, returned
       // in name order.
-      var layerFile = firstLayerDirectory.GetFiles().Any(f => f.Name.Contains("layer.json", StringComparison.InvariantCultureIgnoreCase));
-      if (!layerFile)
+      var isLayer = firstLayerDirectory.GetFiles().Any(f => f.Name.Contains("layer.json", StringComparison.InvariantCultureIgnoreCase));
+      if (!isLayer)
         continue;
 
       result.Add(firstLayerDirectory.Name);

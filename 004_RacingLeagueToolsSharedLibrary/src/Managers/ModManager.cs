@@ -52,7 +52,7 @@ internal class ModManager : IModManager
 
     public ModDescription ActiveRenderMod
     {
-        get => _activeRenderMod ?? null;
+        get => _activeRenderMod;
         set => _activeRenderMod = value;
     }
 
@@ -499,8 +499,7 @@ internal class ModManager : IModManager
                 if (dirs.Length == 1)
                 {
                     tmpModFolder = dirs[0];
-                    var desc = await GetModDescription(tmpModFolder);
-                    modDesc = desc;
+                    modDesc = await GetModDescription(tmpModFolder);
                 }
             }
 
@@ -656,17 +655,17 @@ internal class ModManager : IModManager
         }
         else
         {
-            var l = ObjectManager.PathManager.GetRendererLocalizationsList(mod);
+            var localizations = ObjectManager.PathManager.GetRendererLocalizationsList(mod);
             // A new-renderer theme without localization files still gets "default", so
             // Localizations is never empty.
-            if (!l.Any())
+            if (!localizations.Any())
             {
                 list.Add("default");
             }
             else
             {
-                foreach (var l2 in l)
-                    list.Add(l2);
+                foreach (var localization in localizations)
+                    list.Add(localization);
             }
         }
 
