@@ -122,10 +122,10 @@ public partial class MongoCloudService
 
         // The check and the insert are two separate round trips, so two concurrent adds can both
         // get past the check.
-        var isExists =
+        var existsMeta =
             await metaColl.Find(m => m.CloudId.Equals(metadata.CloudId) && m.DatabaseId.Equals(metadata.DatabaseId))
                 .FirstOrDefaultAsync();
-        if (isExists is not null)
+        if (existsMeta is not null)
         {
             throw new InvalidOperationException("cannot create new database, already has one");
         }
@@ -200,15 +200,15 @@ public partial class MongoCloudService
         var mongoDatabase = GetMongoDatabase(serverInfo);
         var metaColl = GetDbMetadataCollection(mongoDatabase);
 
-        var isExists =
+        var existsMeta =
             metaColl.Find(m => m.CloudId.Equals(metadata.CloudId) && m.DatabaseId.Equals(metadata.DatabaseId))
                 .FirstOrDefault();
-        if (isExists is null)
+        if (existsMeta is null)
         {
             throw new FileNotFoundException();
         }
 
-        return await DownloadFile(isExists.DatabaseFileId, mongoDatabase);
+        return await DownloadFile(existsMeta.DatabaseFileId, mongoDatabase);
     }
 
     /// <summary>
