@@ -131,7 +131,7 @@ namespace RacingLeagueTools.WEB.Shared.Helpers
             return txtValue;
         }
 
-        #region 2. Additional encryption methods
+        #region Additional encryption methods
 
         public string Encrypt(byte[] bytes, string encryptionKey = null)
         {
